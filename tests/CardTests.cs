@@ -220,6 +220,9 @@ namespace ChaosRuPack.Tests
             Host.Give<SuperGlassCannonCard>(p);
             Assert.Equal(1f, p.data.maxHealth);
             Assert.Equal(1f, p.data.health);
+            p.data.maxHealth = p.data.health = 50f;
+            Host.Frames(1);
+            Assert.Equal((1f, 1f), (p.data.maxHealth, p.data.health));
 
             Host.Take<SuperGlassCannonCard>(p);
             p.data.maxHealth = p.data.health = 100f;

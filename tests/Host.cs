@@ -27,7 +27,8 @@ namespace ChaosRuPack.Tests
             var choice = new GameObject("CardChoice").AddComponent<CardChoice>();
             choice.cards = new[] { VanillaCard("EMP", ArtOfEmp), VanillaCard("DRILL AMMO", ArtOfDrill) };
             Plugin = new GameObject("BepInEx_Manager").AddComponent<ChaosRuPackPlugin>();
-            Frames(2);
+            // A second of play, so the level-load grace periods of the menu patches are over.
+            Frames(50);
         }
 
         private static CardInfo VanillaCard(string name, GameObject art)
@@ -44,11 +45,12 @@ namespace ChaosRuPack.Tests
         }
 
         /// <summary>
-        /// Removes the players of earlier tests, so each test starts with none.
+        /// Removes the players and walls of earlier tests, so each test starts with none.
         /// </summary>
         public static void Reset()
         {
             foreach (Player p in PlayerManager.instance.players) Object.Destroy(p.gameObject);
+            foreach (BoxCollider2D wall in Object.FindObjectsOfType<BoxCollider2D>()) Object.Destroy(wall.gameObject);
             PlayerManager.instance.players.Clear();
             Frames(1);
         }

@@ -77,7 +77,6 @@ namespace ChaosRuPack.Tests
             Assert.True(body.velocity.x > 0f && body.angularVelocity != 0f);
             Assert.Contains(Object.FindObjectsOfType<LineRenderer>(), l => l.name == "InnerCore");
             Assert.True(GamefeelManager.lastDirectionForce.x >= 6f);
-            Object.Destroy(crate.gameObject);
         }
 
         [Fact]
@@ -85,7 +84,7 @@ namespace ChaosRuPack.Tests
         {
             Player p = Laser(9, new Vector3(20f, 0f, 0f));
             Player enemy = Host.MakePlayer(1, new Vector3(20f, 0f, 0f));
-            BoxCollider2D wall = Box(new Vector3(8f, 0f, 0f), new Vector2(1f, 10f));
+            Box(new Vector3(8f, 0f, 0f), new Vector2(1f, 10f));
             BoxCollider2D prop = Box(new Vector3(7f, 2f, 0f), new Vector2(1f, 1f));
             Rigidbody2D body = prop.gameObject.AddComponent<Rigidbody2D>();
 
@@ -95,8 +94,6 @@ namespace ChaosRuPack.Tests
             Assert.Contains(Object.FindObjectsOfType<LineRenderer>(), l => l.name == "WallShockwaveRing");
             Assert.True(body.velocity.y > 0f);
             Assert.Equal(100f, enemy.data.health);
-            Object.Destroy(wall.gameObject);
-            Object.Destroy(prop.gameObject);
         }
 
         [Fact]
@@ -104,16 +101,14 @@ namespace ChaosRuPack.Tests
         {
             Player p = Laser(9, new Vector3(20f, 0f, 0f));
             Player enemy = Host.MakePlayer(1, new Vector3(20f, 0f, 0f));
-            BoxCollider2D upper = Box(new Vector3(8f, 2.625f, 0f), new Vector2(1f, 4.75f));
-            BoxCollider2D lower = Box(new Vector3(8f, -2.625f, 0f), new Vector2(1f, 4.75f));
+            Box(new Vector3(8f, 2.625f, 0f), new Vector2(1f, 4.75f));
+            Box(new Vector3(8f, -2.625f, 0f), new Vector2(1f, 4.75f));
 
             PressShoot(p);
             Host.Frames(80);
 
             // Three orbs of damage at the 45% floor of the squeezed segment.
             Assert.Equal(100f - 3 * 55f * 0.45f, enemy.data.health, 2);
-            Object.Destroy(upper.gameObject);
-            Object.Destroy(lower.gameObject);
         }
 
         [Fact]
