@@ -5,7 +5,8 @@ using ChaosRuPack.Visuals;
 namespace ChaosRuPack.Cards
 {
     /// <summary>
-    /// Stackable: every copy lengthens the blink and widens the push, through one shared component per player.
+    /// Stackable: every copy lengthens the blink and widens the push, through one shared component
+    /// per player.
     /// </summary>
     public class PhaseBlinkCard : UnboundLib.Cards.CustomCard
     {
@@ -16,7 +17,8 @@ namespace ChaosRuPack.Cards
 
         public override void OnAddCard(Player player, Gun gun, GunAmmo gunAmmo, CharacterData data, HealthHandler health, Gravity gravity, Block block, CharacterStatModifiers characterStats)
         {
-            // Repeat picks raise Stacks on the existing component instead of attaching a second one.
+            // Repeat picks raise Stacks on the existing component instead of attaching a second
+            // one.
             PhaseBlinkEffect eff = player.gameObject.GetComponent<PhaseBlinkEffect>();
             if (eff == null)
             {

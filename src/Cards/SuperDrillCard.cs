@@ -5,7 +5,8 @@ using ChaosRuPack.Visuals;
 namespace ChaosRuPack.Cards
 {
     /// <summary>
-    /// Stackable: bullets drill or ignore walls, with one shared component per player counting the copies.
+    /// Stackable: bullets drill or ignore walls, with one shared component per player counting the
+    /// copies.
     /// </summary>
     public class SuperDrillCard : UnboundLib.Cards.CustomCard
     {
@@ -16,7 +17,8 @@ namespace ChaosRuPack.Cards
 
         public override void OnAddCard(Player player, Gun gun, GunAmmo gunAmmo, CharacterData data, HealthHandler health, Gravity gravity, Block block, CharacterStatModifiers characterStats)
         {
-            // One component per player, counted through Stacks so that removal can undo picks one at a time.
+            // One component per player, counted through Stacks so that removal can undo picks one
+            // at a time.
             SuperDrillEffect eff = player.gameObject.GetComponent<SuperDrillEffect>();
             if (eff == null)
             {

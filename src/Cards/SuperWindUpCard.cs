@@ -5,7 +5,8 @@ using ChaosRuPack.Visuals;
 namespace ChaosRuPack.Cards
 {
     /// <summary>
-    /// Stackable: each copy speeds up the spun-up cooldown, through one shared component per player.
+    /// Stackable: each copy speeds up the spun-up cooldown, through one shared component per
+    /// player.
     /// </summary>
     public class SuperWindUpCard : UnboundLib.Cards.CustomCard
     {

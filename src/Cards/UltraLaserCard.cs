@@ -5,7 +5,8 @@ using ChaosRuPack.Visuals;
 namespace ChaosRuPack.Cards
 {
     /// <summary>
-    /// Stackable: shots charge into one merged beam, with one shared component per player; each extra copy adds beam damage.
+    /// Stackable: shots charge into one merged beam, with one shared component per player; each
+    /// extra copy adds beam damage.
     /// </summary>
     public class UltraLaserCard : UnboundLib.Cards.CustomCard
     {
