@@ -8,30 +8,21 @@ namespace BepInEx
     [AttributeUsage(AttributeTargets.Class)]
     public class BepInPlugin : Attribute
     {
-        public BepInPlugin(string GUID, string Name, string Version)
-        {
-            this.GUID = GUID;
-            this.Name = Name;
-            this.Version = Version;
-        }
+        public BepInPlugin(string GUID, string Name, string Version) => this.Name = Name;
 
-        public string GUID { get; }
         public string Name { get; }
-        public string Version { get; }
     }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public class BepInDependency : Attribute
     {
-        public BepInDependency(string DependencyGUID) => this.DependencyGUID = DependencyGUID;
-        public string DependencyGUID { get; }
+        public BepInDependency(string DependencyGUID) { }
     }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public class BepInProcess : Attribute
     {
-        public BepInProcess(string ProcessName) => this.ProcessName = ProcessName;
-        public string ProcessName { get; }
+        public BepInProcess(string ProcessName) { }
     }
 
     public abstract class BaseUnityPlugin : UnityEngine.MonoBehaviour
@@ -49,10 +40,10 @@ namespace BepInEx.Logging
 {
     public class ManualLogSource
     {
-        public ManualLogSource(string sourceName) => SourceName = sourceName;
+        private readonly string _sourceName;
 
-        public string SourceName { get; }
+        public ManualLogSource(string sourceName) => _sourceName = sourceName;
 
-        public void LogInfo(object data) => Console.WriteLine($"[Info: {SourceName}] {data}");
+        public void LogInfo(object data) => Console.WriteLine($"[Info: {_sourceName}] {data}");
     }
 }

@@ -12,10 +12,9 @@ namespace TMPro
     {
         public float normalStyle { get; set; }
         public float boldStyle { get; set; }
-        public Font sourceFontFile { get; private set; }
         public List<TMP_FontAsset> fallbackFontAssetTable { get; set; }
 
-        public static TMP_FontAsset CreateFontAsset(Font font) => new TMP_FontAsset { name = font.name, sourceFontFile = font };
+        public static TMP_FontAsset CreateFontAsset(Font font) => new TMP_FontAsset { name = font.name };
     }
 
     public static class TMP_Settings

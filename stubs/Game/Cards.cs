@@ -21,7 +21,7 @@ public class CardInfo : MonoBehaviour
 
 public class CardInfoStat
 {
-    public enum SimpleAmount { notAssigned, aLittleBitOf, Some, aLotOf, aHugeAmountOf, slightlyLower, lower, aLotLower }
+    public enum SimpleAmount { notAssigned, aLittleBitOf, Some, aLotOf, aHugeAmountOf }
 
     public bool positive;
     public string stat = "";
@@ -37,9 +37,6 @@ public class CardInfoStat
             case SimpleAmount.Some: return "Some";
             case SimpleAmount.aLotOf: return "A lot of";
             case SimpleAmount.aHugeAmountOf: return "A huge amount of";
-            case SimpleAmount.slightlyLower: return "Slightly lower";
-            case SimpleAmount.lower: return "Lower";
-            case SimpleAmount.aLotLower: return "A lot lower";
             default: return "";
         }
     }

@@ -98,9 +98,6 @@ public class MoveTransform : MonoBehaviour
 public class HitInfo
 {
     public Transform transform;
-    public Collider2D collider;
-    public Vector2 point;
-    public Vector2 normal;
 }
 
 public class ProjectileHit : MonoBehaviour
@@ -121,7 +118,7 @@ public class ProjectileHit : MonoBehaviour
         Player target = hit.transform != null ? hit.transform.GetComponentInParent<Player>() : null;
         if (bulletCanDealDeamage && target != null && target.data != null)
         {
-            target.data.healthHandler.CallTakeDamage(Vector2.up * (damage * dealDamageMultiplierr), hit.point, gameObject);
+            target.data.healthHandler.CallTakeDamage(Vector2.up * (damage * dealDamageMultiplierr), hit.transform.position, gameObject);
         }
         foreach (Action<HitInfo> action in _hitActions.ToArray()) action(hit);
     }

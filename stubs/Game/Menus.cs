@@ -63,7 +63,7 @@ public class CharacterSelectionInstance : MonoBehaviour
 
 public class OptionsButton : MonoBehaviour
 {
-    public enum SettingsTarget { Resolution, Vsync, VisualFeels }
+    public enum SettingsTarget { Resolution, VisualFeels }
 
     public SettingsTarget settingsTarget;
 

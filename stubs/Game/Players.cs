@@ -79,7 +79,7 @@ public class CharacterStatModifiers : MonoBehaviour
 
 public class GeneralInput : MonoBehaviour
 {
-    public enum InputType { Keyboard, Controller, Either }
+    public enum InputType { Keyboard, Either }
 
     public InputType inputType;
     public Vector3 direction;

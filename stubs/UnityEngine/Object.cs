@@ -9,7 +9,7 @@ using System.Reflection;
 
 namespace UnityEngine
 {
-    public enum HideFlags { None = 0, DontSave = 52, HideAndDontSave = 61 }
+    public enum HideFlags { None = 0, HideAndDontSave = 61 }
 
     public class Object
     {
@@ -35,7 +35,6 @@ namespace UnityEngine
         public static implicit operator bool(Object o) => !(o is null) && !o.destroyed;
         public override bool Equals(object other) => other is Object o ? this == o : other == null && this == null;
         public override int GetHashCode() => _id;
-        public override string ToString() => name;
 
         public static void Destroy(Object obj)
         {

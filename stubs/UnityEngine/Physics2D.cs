@@ -14,7 +14,6 @@ namespace UnityEngine
     {
         public Collider2D collider { get; internal set; }
         public float distance { get; internal set; }
-        public Vector2 point { get; internal set; }
         public Transform transform => collider != null ? collider.transform : null;
     }
 
@@ -68,7 +67,7 @@ namespace UnityEngine
                 float enter = 0f, exit = distance;
                 if (Slab(origin.x, d.x, box.Min.x, box.Max.x, ref enter, ref exit) && Slab(origin.y, d.y, box.Min.y, box.Max.y, ref enter, ref exit))
                 {
-                    hits.Add(new RaycastHit2D { collider = box, distance = enter, point = origin + d * enter });
+                    hits.Add(new RaycastHit2D { collider = box, distance = enter });
                 }
             }
             return hits.OrderBy(h => h.distance).ToArray();

@@ -9,7 +9,7 @@ using StbImageSharp;
 
 namespace UnityEngine
 {
-    public enum TextureFormat { ARGB32, RGBA32 }
+    public enum TextureFormat { ARGB32 }
 
     public enum TextureWrapMode { Repeat, Clamp }
 
@@ -51,7 +51,6 @@ namespace UnityEngine
         }
 
         public void SetPosition(int index, Vector3 position) => _positions[index] = position;
-        public Vector3 GetPosition(int index) => _positions[index];
     }
 
     public class TrailRenderer : Renderer
@@ -79,7 +78,6 @@ namespace UnityEngine
         }
 
         public void SetPixels(Color[] colors) => _pixels = (Color[])colors.Clone();
-        public Color GetPixel(int x, int y) => _pixels[y * width + x];
         public void Apply() { }
 
         /// <summary>
@@ -134,7 +132,6 @@ namespace UnityEngine
 
     public static class Debug
     {
-        public static void Log(object message) => Console.WriteLine(message);
         public static void LogWarning(object message) => Console.WriteLine("Warning: " + message);
         public static void LogError(object message) => Console.Error.WriteLine("Error: " + message);
     }
