@@ -25,6 +25,9 @@ namespace ChaosRuPack.Tests
             HarmonyLib.Patches draw = Harmony.GetPatchInfo(AccessTools.Method(typeof(CardInfoDisplayer), "DrawCard"));
             Assert.Single(draw.Prefixes);
             Assert.Single(draw.Postfixes);
+            // Patch methods with several [HarmonyPatch] targets patch each one, as under BepInEx.
+            Assert.Contains(ChaosRuPackPlugin.ModId, Harmony.GetPatchInfo(AccessTools.Method(typeof(PointVisualizer), "HalfOrange")).Postfixes.Select(p => p.owner));
+            Assert.Contains(ChaosRuPackPlugin.ModId, Harmony.GetPatchInfo(AccessTools.Method(typeof(DevConsole), "Send")).Prefixes.Select(p => p.owner));
         }
     }
 }

@@ -112,9 +112,17 @@ namespace ChaosRuPack.Tests
             points.text = Text("", points.gameObject);
             points.text.gameObject.AddComponent<Mask>();
             var subMesh = Object("SubMesh", points.text.gameObject).AddComponent<TMP_SubMeshUI>();
-            points.RoundOBlue();
-            Assert.Equal("РАУНД — СИНИЕ", points.text.text);
-            Assert.False(subMesh.gameObject.activeSelf);
+            foreach ((System.Action show, string russian) in new (System.Action, string)[]
+            {
+                (points.HalfOrange, "ПОЛОВИНА — ОРАНЖЕВЫЕ"), (points.RoundOrange, "РАУНД — ОРАНЖЕВЫЕ"),
+                (points.HalfBlue, "ПОЛОВИНА — СИНИЕ"), (points.RoundOBlue, "РАУНД — СИНИЕ")
+            })
+            {
+                subMesh.gameObject.SetActive(true);
+                show();
+                Assert.Equal(russian, points.text.text);
+                Assert.False(subMesh.gameObject.activeSelf);
+            }
 
             var page = Object("Page").AddComponent<ListMenuPage>();
             TextMeshProUGUI quit = Text("QUIT", page.gameObject);
@@ -126,6 +134,9 @@ namespace ChaosRuPack.Tests
             TextMeshProUGUI team = Text("Team 1", select.gameObject);
             select.ReadyUp();
             Assert.Equal(new[] { "ВЫХОД", "ПРОДОЛЖИТЬ", "Команда 1" }, new[] { quit.text, resume.text, team.text });
+            team.text = "Team 2";
+            select.StartPicking(null);
+            Assert.Equal("Команда 2", team.text);
             foreach (Component c in new Component[] { ui, points, page, esc, select }) UnityEngine.Object.Destroy(c.gameObject);
         }
 
