@@ -158,6 +158,13 @@ namespace ChaosRuPack.Tests
             Assert.Equal(27.5f, shots[1].damage, 3);
             Assert.Equal(0.25f, shots[1].time - start, 2);
             Assert.Equal(0.5f, shots[2].time - start, 2);
+
+            // Once the last copy is removed, an attack fires alone.
+            Host.Take<EchoChamberCard>(p);
+            Host.Take<EchoChamberCard>(p);
+            p.data.weaponHandler.gun.Attack(0f, true);
+            Host.Frames(40, 0.05f);
+            Assert.Equal(4, shots.Count);
         }
 
         [Fact]

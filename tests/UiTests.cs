@@ -38,7 +38,8 @@ namespace ChaosRuPack.Tests
             displayer.effectText = Text("", displayer.gameObject, 30f);
             displayer.statObject = Object("StatTemplate");
             Text("", displayer.statObject, 20f);
-            Text("", displayer.statObject, 20f);
+            // A masked amount text takes the fallback font itself.
+            Text("", displayer.statObject, 20f).gameObject.AddComponent<Mask>();
             displayer.grid = Object("Grid", displayer.gameObject);
             CardInfo tether = Host.Card<GravityTetherCard>().GetComponent<CardInfo>();
 
@@ -47,6 +48,7 @@ namespace ChaosRuPack.Tests
             string[] rows = displayer.grid.GetComponentsInChildren<TMP_Text>().Select(t => t.text).ToArray();
             Assert.Equal(new[] { "Притяжение", "Много", "Урон", "Немного", "Перезарядка", "+0.25с" }, rows);
             Assert.Equal(18f, displayer.grid.GetComponentsInChildren<TMP_Text>()[0].fontSize, 3);
+            Assert.Same(CyrillicFontManager.GetOrCreateFallbackFont(), displayer.grid.GetComponentsInChildren<TMP_Text>()[1].font);
 
             var emp = new[] { new CardInfoStat { stat = "Block cooldown", amount = "+0.5s" } };
             displayer.DrawCard(emp, "EMP", "Blocking pushes enemies away");

@@ -26,6 +26,12 @@ namespace ChaosRuPack.Effects {
             }
         }
 
+        void OnDestroy() {
+            if (_gun != null && _onAttackAction != null) {
+                _gun.RemoveAttackAction(_onAttackAction);
+            }
+        }
+
         private void OnAttack() {
             // The flag stops echo shots from triggering echoes of their own. Without it, the
             // attack action would recurse on every echo.

@@ -83,7 +83,8 @@ namespace ChaosRuPack.Effects {
 
         public void ApplyTether(float duration, int stacks) {
             // Taking the maximum means a new hit can extend or strengthen an active tether but
-            // never shorten or weaken it.
+            // never shorten or weaken it; an ended tether starts again from the new stacks.
+            if (_remainingTime <= 0f) _intensity = stacks;
             _remainingTime = Mathf.Max(_remainingTime, duration);
             _intensity = Mathf.Max(_intensity, stacks);
         }

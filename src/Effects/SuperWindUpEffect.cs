@@ -21,6 +21,12 @@ namespace ChaosRuPack.Effects {
             }
         }
 
+        void OnDestroy() {
+            if (_gun != null && _onAttackAction != null) {
+                _gun.RemoveAttackAction(_onAttackAction);
+            }
+        }
+
         /// <summary>
         /// Each shot adds 0.35 spin-up, up to 1. Spin-up drains 0.22 per second, so full spin-up
         /// fades in about 4.5 s.

@@ -193,11 +193,11 @@ namespace ChaosRuPack.Localization
                 if (textComponent == null) continue;
 
                 var mask = textComponent.GetComponent<Mask>();
-                // Here masked or particle labels only get submeshes hidden; unlike
-                // EnsureCyrillicOnText, their font is left unchanged.
+                // Masked or particle labels get the fallback font itself, as their submeshes that
+                // would show fallback glyphs are hidden.
                 if (mask != null || textComponent.GetComponentInChildren<GeneralParticleSystem>(true) != null)
                 {
-                    DisableSubMeshesUnderMask(textComponent.gameObject);
+                    EnsureCyrillicOnMaskText(textComponent);
                     continue;
                 }
 

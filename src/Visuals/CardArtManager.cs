@@ -58,7 +58,17 @@ namespace ChaosRuPack.Visuals
                         // Only these extensions are tried; other files in the folder are ignored.
                         if (ext == ".png" || ext == ".jpg" || ext == ".jpeg")
                         {
-                            byte[] rawBytes = File.ReadAllBytes(filePath);
+                            byte[] rawBytes;
+                            // An unreadable file is skipped, so the files after it still load.
+                            try
+                            {
+                                rawBytes = File.ReadAllBytes(filePath);
+                            }
+                            catch (System.Exception ex)
+                            {
+                                Debug.LogWarning("[ChaosRuPack] Error reading CardArt file " + filePath + ": " + ex.Message);
+                                continue;
+                            }
                             // Placeholder size, replaced by LoadImage
                             Texture2D tex = new Texture2D(2, 2, TextureFormat.ARGB32, false);
                             // A file that fails to decode is skipped quietly, and the 2x2 texture
@@ -84,8 +94,7 @@ namespace ChaosRuPack.Visuals
             }
             catch (System.Exception ex)
             {
-                // One unreadable file throws out of the loop, so files after it in the listing are
-                // not loaded.
+                // A failure outside the per-file reads, such as listing the folder, ends the load.
                 Debug.LogWarning("[ChaosRuPack] Error initializing CardArt: " + ex.Message);
             }
         }

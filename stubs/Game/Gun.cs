@@ -31,6 +31,8 @@ public class Gun : MonoBehaviour
 
     public void AddAttackAction(Action action) => _attackAction += action;
 
+    public void RemoveAttackAction(Action action) => _attackAction -= action;
+
     /// <summary>
     /// Refuses while reloading, cooling down or empty unless forced; otherwise runs the attack
     /// actions and fires.

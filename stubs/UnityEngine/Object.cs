@@ -322,9 +322,11 @@ namespace UnityEngine
 
         /// <summary>
         /// Runs the routine up to its first yield now; Time.RunFrame resumes it in later frames.
+        /// A destroyed behaviour throws, as Unity does.
         /// </summary>
         public Coroutine StartCoroutine(IEnumerator routine)
         {
+            if (destroyed) throw new NullReferenceException("The object of type '" + GetType().Name + "' has been destroyed but you are still trying to access it.");
             var co = new Coroutine { routine = routine };
             Step(co);
             return co;
