@@ -101,19 +101,18 @@ namespace ChaosRuPack.Effects
 
         private void Start()
         {
-            _player = base.GetComponent<Player>();
+            _player = GetComponent<Player>();
             if (_player != null && _player.data != null && _player.data.weaponHandler != null)
             {
                 _gun = _player.data.weaponHandler.gun;
                 if (_gun != null)
                 {
                     _gunAmmo = _gun.GetComponentInChildren<GunAmmo>(true);
-                    _onShootProjectile = new Action<GameObject>(OnShootProjectile);
+                    _onShootProjectile = OnShootProjectile;
                     // The handler is chained onto the gun's shot callback, so every bullet this
                     // gun fires becomes an orb while the effect is active. OnDestroy removes the
                     // same delegate instance.
-                    _gun.ShootPojectileAction = (Action<GameObject>)Delegate.Combine(
-                        _gun.ShootPojectileAction, _onShootProjectile);
+                    _gun.ShootPojectileAction += _onShootProjectile;
                 }
             }
             CreateChargeVisuals();
@@ -495,8 +494,7 @@ namespace ChaosRuPack.Effects
 
             // The centre is recomputed every frame, so the cluster follows the player and backs
             // off walls as they move.
-            Vector3 targetAnchorCenter = ComputePlayerRelativeClusterCenter();
-            _clusterCenter = targetAnchorCenter;
+            _clusterCenter = ComputePlayerRelativeClusterCenter();
 
             int count = _activeOrbs.Count;
 
@@ -611,7 +609,7 @@ namespace ChaosRuPack.Effects
                                 Mathf.Sin(relativeOrbitAngle),
                                 0f) *
                             dynamicOrbitRadius;
-                        Vector3 finalSpherezPos =
+                        Vector3 finalOrbitPos =
                             Vector3.Lerp(
                                 targetHoverPos,
                                 _clusterCenter + smallOrbitOffset,
@@ -619,7 +617,7 @@ namespace ChaosRuPack.Effects
                                     Mathf.Clamp01(convProgress * 1.8f)));
 
                         orb.SetConvergingPosition(
-                            finalSpherezPos,
+                            finalOrbitPos,
                             Mathf.Lerp(1.05f, 0.7f, convProgress));
                     }
                 }
@@ -815,8 +813,7 @@ namespace ChaosRuPack.Effects
 
             _activeOrbs.Clear();
             _clusterActive = false;
-            // The cooldown is set to the same value as PostBlastDelay.
-            _postBlastCooldown = 0.18f;
+            _postBlastCooldown = PostBlastDelay;
             ResetClusterVisuals();
 
             // With no orbs or almost no damage, the charge ends with no beam and no recoil.
@@ -826,9 +823,9 @@ namespace ChaosRuPack.Effects
             float finalScaleModifier = 1f + (Stacks - 1) * 0.35f;
             accumulatedDamage *= finalScaleModifier;
 
-            const float biomaticIcicleDamageMultiplier = 15f;
+            const float mergedBeamDamageMultiplier = 15f;
 
-            float combinedDamage = accumulatedDamage * biomaticIcicleDamageMultiplier;
+            float combinedDamage = accumulatedDamage * mergedBeamDamageMultiplier;
 
             // Width grows with the square root plus a linear term of the scaled damage and is
             // never below 0.2. Scaled damage 100 gives 0.08 + 1.2 + 1.4 = 2.68.
@@ -871,7 +868,7 @@ namespace ChaosRuPack.Effects
             float laneStep = beamWidth / laneCount;
             float[] lanePerp = new float[laneCount];
             float[] laneDist = new float[laneCount];
-            bool[] laneHitEnemy = new bool[laneCount];
+            bool[] laneHitWall = new bool[laneCount];
 
             for (int i = 0; i < laneCount; i++)
             {
@@ -882,7 +879,7 @@ namespace ChaosRuPack.Effects
                 laneDist[i] = FindWallDistance(laneOrigin, aimDir, 90f, out RaycastHit2D hit);
                 // FindWallDistance only ever records a wall hit, so this flag means the lane ended
                 // on a wall.
-                laneHitEnemy[i] = hit.collider != null;
+                laneHitWall[i] = hit.collider != null;
             }
 
             int centerLane = laneCount / 2;
@@ -1008,7 +1005,7 @@ namespace ChaosRuPack.Effects
                 // Distance and wall flag are taken from the gap's middle lane. The test below
                 // repeats the open-lane check for that lane.
                 float exitDist = laneDist[middleLane];
-                bool exitHitEnemy = laneHitEnemy[middleLane];
+                bool exitHitWall = laneHitWall[middleLane];
 
                 if (exitDist > buildingDist + 1.6f)
                 {
@@ -1020,7 +1017,7 @@ namespace ChaosRuPack.Effects
                     float exitCoreMultiplier = Mathf.Clamp(exitWidth / Mathf.Max(0.2f, beamWidth), 0.45f, 1f);
 
                     ExecuteBeamSegment(segment2Origin, segment2End, aimDir, exitWidth,
-                        totalInternalDamage * exitCoreMultiplier, exitHitEnemy, hitPlayerIds, pushedBoxIds);
+                        totalInternalDamage * exitCoreMultiplier, exitHitWall, hitPlayerIds, pushedBoxIds);
                 }
             }
         }
@@ -1187,7 +1184,7 @@ namespace ChaosRuPack.Effects
                 if (alongAxisDist < -0.4f || alongAxisDist > totalDist + 0.5f) continue;
 
                 Vector3 closestAxisPoint = start + (aimDir * Mathf.Clamp(alongAxisDist, 0f, totalDist));
-                float distFromAxis = Vector2.Distance((Vector2)closestAxisPoint, (Vector2)targetPos);
+                float distFromAxis = Vector2.Distance(closestAxisPoint, targetPos);
 
                 if (distFromAxis <= hitboxRadius)
                 {
@@ -1228,7 +1225,7 @@ namespace ChaosRuPack.Effects
                 if (target == null || target.data == null || target.data.dead) continue;
                 if (target.teamID == _player.teamID) continue;
 
-                float dist = Vector2.Distance((Vector2)impactPoint, (Vector2)target.transform.position);
+                float dist = Vector2.Distance(impactPoint, target.transform.position);
                 if (dist <= explosionRadius + 0.4f)
                 {
                     Vector3 blastDir = target.transform.position - impactPoint;
@@ -1249,8 +1246,8 @@ namespace ChaosRuPack.Effects
         {
             if (target == null || target.data == null || target.data.healthHandler == null) return;
 
-            Vector2 dmgForce = (Vector2)(dir.normalized * (internalDamage * 55f));
-            Vector2 damagePos = (Vector2)target.transform.position;
+            Vector2 dmgForce = dir.normalized * (internalDamage * 55f);
+            Vector2 damagePos = target.transform.position;
             GameObject attackerObj = _gun != null ? _gun.gameObject : gameObject;
 
             target.data.healthHandler.CallTakeDamage(dmgForce, damagePos, attackerObj, _player, true);
@@ -1264,7 +1261,7 @@ namespace ChaosRuPack.Effects
             // Knockback impulse is 1800 x damage x multiplier, clamped to 1200 to 32000. Wall
             // blasts use a 1.35 multiplier.
             float forceMagnitude = Mathf.Clamp(internalDamage * 1800f * forceMultiplier, 1200f, 32000f);
-            target.data.healthHandler.CallTakeForce((Vector2)(dir.normalized * forceMagnitude), ForceMode2D.Impulse, false, false, 0.25f);
+            target.data.healthHandler.CallTakeForce(dir.normalized * forceMagnitude, ForceMode2D.Impulse, false, false, 0.25f);
         }
 
         private void ClearActiveOrbs()
@@ -1294,8 +1291,7 @@ namespace ChaosRuPack.Effects
             {
                 // The same delegate instance must be removed, or the gun would keep calling this
                 // destroyed component.
-                _gun.ShootPojectileAction = (Action<GameObject>)Delegate.Remove(
-                    _gun.ShootPojectileAction, _onShootProjectile);
+                _gun.ShootPojectileAction -= _onShootProjectile;
             }
             ClearActiveOrbs();
             if (_visualRoot != null) Destroy(_visualRoot);
