@@ -47,7 +47,7 @@ namespace ChaosRuPack.Effects {
             if (_gun != null) {
                 // Advancing sinceAttack shortens the wait to the next shot. At half health with 1
                 // stack, the cooldown runs 1.5 times as fast.
-                _gun.sinceAttack += Time.deltaTime * missingRatio * 1.0f * Stacks;
+                _gun.sinceAttack += Time.deltaTime * missingRatio * Stacks;
             }
 
             // Apply slide thrust moving forward horizontally

@@ -264,8 +264,7 @@ namespace ChaosRuPack.Patches
                 // The slot title shows the first two letters of the Russian name, first upper-case
                 // and second lower-case. Names shorter than 2 characters were rejected above, so
                 // both indexes exist.
-                string panelText = char.ToUpper(ruName[0]) + char.ToLower(ruName[1]).ToString();
-                title.text = panelText;
+                title.text = char.ToUpper(ruName[0]) + char.ToLower(ruName[1]).ToString();
             }
         }
 
@@ -299,7 +298,7 @@ namespace ChaosRuPack.Patches
 
         [HarmonyPatch(typeof(UIHandler), "DisplayScreenTextLoop", new Type[] { typeof(string) })]
         [HarmonyPrefix]
-        public static void DisplayScreenTextLoop1_Prefix(UIHandler __instance, ref string text)
+        public static void DisplayScreenTextLoop_Prefix(UIHandler __instance, ref string text)
         {
             if (__instance != null && __instance.gameOverText != null)
             {
@@ -313,7 +312,7 @@ namespace ChaosRuPack.Patches
 
         [HarmonyPatch(typeof(UIHandler), "DisplayScreenTextLoop", new Type[] { typeof(Color), typeof(string) })]
         [HarmonyPrefix]
-        public static void DisplayScreenTextLoop2_Prefix(UIHandler __instance, ref string text)
+        public static void DisplayScreenTextLoopColor_Prefix(UIHandler __instance, ref string text)
         {
             if (__instance != null && __instance.gameOverText != null)
             {
@@ -503,10 +502,10 @@ namespace ChaosRuPack.Patches
             {
                 return;
             }
-            this._timer += Time.unscaledDeltaTime;
-            if (this._timer >= 0.35f)
+            _timer += Time.unscaledDeltaTime;
+            if (_timer >= 0.35f)
             {
-                this._timer = 0f;
+                _timer = 0f;
                 CardLocalizationPatch.TranslateAllActiveUI();
             }
         }

@@ -52,12 +52,11 @@ namespace ChaosRuPack.Patches
             MenuHandler.CreateText("ХАОС И РУСИФИКАТОР [CR] — ЭФФЕКТЫ", menu, out TMPro.TextMeshProUGUI title, 40, true);
             CyrillicFontManager.EnsureCyrillicOnText(title);
 
-            UnityEngine.UI.Slider slider;
-            GameObject uIElement = MenuHandler.CreateSlider("Тряска экрана и спецэффекты (%)", menu, 28, 0f, 100f, IntensityPercent, (float val) =>
+            GameObject sliderGo = MenuHandler.CreateSlider("Тряска экрана и спецэффекты (%)", menu, 28, 0f, 100f, IntensityPercent, (float val) =>
             {
                 IntensityPercent = val;
-            }, out slider, true);
-            CyrillicFontManager.EnsureCyrillicInHierarchy(uIElement);
+            }, out _, true);
+            CyrillicFontManager.EnsureCyrillicInHierarchy(sliderGo);
             CyrillicFontManager.EnsureCyrillicInHierarchy(menu);
         }
     }
@@ -85,8 +84,7 @@ namespace ChaosRuPack.Patches
                 return;
             }
 
-            var clonedGo = __instance.gameObject;
-            string name = clonedGo.name ?? "";
+            string name = __instance.gameObject.name ?? "";
             // Copies, including the slider row made here, must not spawn sliders of their own.
             if (name.IndexOf("Clone", System.StringComparison.OrdinalIgnoreCase) >= 0 ||
                 name == "ChaosRuPack_EffectsSlider")
@@ -121,12 +119,12 @@ namespace ChaosRuPack.Patches
                 // Places the slider directly under the visual-feel button.
                 customSliderGo.transform.SetSiblingIndex(__instance.transform.GetSiblingIndex() + 1);
 
-                OptionsButton destroyOpt = customSliderGo.GetComponent<OptionsButton>();
-                if (destroyOpt != null)
+                OptionsButton copiedButton = customSliderGo.GetComponent<OptionsButton>();
+                if (copiedButton != null)
                 {
                     // The copy is an OptionsButton only by cloning, so that behaviour is removed
                     // and the slider row replaces it.
-                    UnityEngine.Object.Destroy(destroyOpt);
+                    UnityEngine.Object.Destroy(copiedButton);
                 }
 
                 var sliderRow = customSliderGo.AddComponent<CustomOptionsSliderRow>();

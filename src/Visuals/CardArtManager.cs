@@ -131,10 +131,9 @@ namespace ChaosRuPack.Visuals
                     float bgFactor = Mathf.Clamp01(1.0f - dist / 190f);
                     Color bgColor = Color.Lerp(new Color(0.04f, 0.06f, 0.12f, 1f), new Color(0.08f, 0.18f, 0.34f, 1f), bgFactor * 0.7f);
 
-                    float cannonDist = Vector2.Distance(p, center);
                     // A ring of radius 38 around the core; at 2.25 px from the radius it blends at
                     // half of 0.85.
-                    float ringDist = Mathf.Abs(cannonDist - 38f);
+                    float ringDist = Mathf.Abs(dist - 38f);
                     if (ringDist < 4.5f)
                     {
                         float ringAlpha = 1f - ringDist / 4.5f;
@@ -244,10 +243,10 @@ namespace ChaosRuPack.Visuals
                         }
                     }
 
-                    float cannonDist = Mathf.Abs(dist - 68f);
-                    if (cannonDist < 6f)
+                    float ringDist = Mathf.Abs(dist - 68f);
+                    if (ringDist < 6f)
                     {
-                        bgColor = Color.Lerp(bgColor, new Color(0.25f, 0.85f, 1.0f, 1f), (1f - cannonDist / 6f) * 0.95f);
+                        bgColor = Color.Lerp(bgColor, new Color(0.25f, 0.85f, 1.0f, 1f), (1f - ringDist / 6f) * 0.95f);
                     }
 
                     // The two diagonals join the corners of a 120 px box centred on the image, and
